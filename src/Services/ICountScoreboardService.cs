@@ -1,0 +1,6 @@
+namespace LormeDor.ScoreboardWinService.Services
+{
+    public interface ICountScoreboardService
+    {
+    }
+}
