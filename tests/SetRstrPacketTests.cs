@@ -33,6 +33,15 @@ namespace LormeDor.ScoreboardWinService.Tests
         }
 
         [Fact]
+        public void ToDatagram_GivesAnEmptyRowForAMissingMessage()
+        {
+            var dtg = new SetRstrPacket(new RstrMessage(0, null, StringProfiles.StrCenter)).ToDatagram();
+
+            Assert.Equal(0, dtg[12]);
+            Assert.All(dtg.Skip(28), b => Assert.Equal(0, b));
+        }
+
+        [Fact]
         public void Constructor_RejectsMoreThanEightOrNoMessages()
         {
             var nine = Enumerable.Range(0, 9).Select(i => new RstrMessage((byte)i, "x", StringProfiles.StrCenter));

@@ -35,11 +35,9 @@ namespace System.Web.Http.SelfHost
 
         public Task OpenAsync()
         {
-            return Task.Run(() =>
-            {
-                _listener.Start();
-                Task.Run(ListenAsync);
-            });
+            _listener.Start();
+            Task.Run(ListenAsync);
+            return Task.FromResult(0);
         }
 
         public Task CloseAsync()

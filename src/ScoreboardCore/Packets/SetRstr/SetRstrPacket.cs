@@ -91,8 +91,8 @@ namespace LormeDor.ScoreboardWinService.ScoreboardCore.Packets.SetRstr
             foreach (var message in _rstrMessages)
             {
                 var msg = new List<byte>(StringLength);
-                // ASCII encoding turns non-ASCII characters into '?'. A null Value throws here.
-                var enc = Encoding.ASCII.GetBytes(message.Value);
+                // ASCII encoding turns non-ASCII characters into '?'. A null Value gives an empty row.
+                var enc = Encoding.ASCII.GetBytes(message.Value ?? "");
                 msg.AddRange(enc);
                 for (var i = msg.Count; i < StringLength; i++)
                     msg.Add(0x00);
