@@ -66,9 +66,9 @@ namespace LormeDor.ScoreboardWinService
                 config.DependencyResolver = dependancyResolver;
 
                 server = new System.Web.Http.SelfHost.HttpSelfHostServer(config);
-                // Not awaited: the success line is logged before the listener is actually open,
-                // and a bind failure surfaces later, outside this catch.
-                server.OpenAsync();
+                // Waited for, so the success line follows the open and a bind failure reaches this
+                // catch.
+                server.OpenAsync().Wait();
                 _logger.Info($"Server started sucessfuly, listening on {BaseAddress}");
             }
             catch (Exception exc)

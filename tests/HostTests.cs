@@ -20,7 +20,7 @@ namespace LormeDor.ScoreboardWinService.Tests
 {
     /// <summary>
     /// One ServerHost for the run, with the boards of Configs/scoreboards.json listened to on UDP
-    /// and a count server of the fixture's answering 42.
+    /// and a count server of the fixture's answering 42 unless a test sets another body.
     /// </summary>
     public sealed class HostFixture : IDisposable
     {
@@ -29,6 +29,7 @@ namespace LormeDor.ScoreboardWinService.Tests
         public readonly HttpClient Client = new HttpClient { BaseAddress = new Uri($"http://localhost:{Settings.Default.ServerPort}/") };
         public readonly Board CookBoard;
         public readonly Board CountBoard;
+        public string CountBody = "{\"count\": 42}";
         private readonly ServerHost _host;
 
         public HostFixture()
@@ -49,7 +50,7 @@ namespace LormeDor.ScoreboardWinService.Tests
                 while (CountServer.IsListening)
                 {
                     var response = CountServer.GetContext().Response;
-                    var body = Encoding.ASCII.GetBytes("{\"count\": 42}");
+                    var body = Encoding.ASCII.GetBytes(CountBody);
                     response.OutputStream.Write(body, 0, body.Length);
                     response.Close();
                 }
@@ -161,9 +162,13 @@ namespace LormeDor.ScoreboardWinService.Tests
         }
 
         [Fact]
-        public void CountBoard_ShowsThePolledCountAndKeepsItWhenTheServerIsGone()
+        public void CountBoard_ShowsThePolledCountAndKeepsItOnABadAnswerAndWhenTheServerIsGone()
         {
             _host.CountBoard.WaitFor(r => r[0] == "#8f42");
+            _host.CountBody = "not json";
+            var bad = _host.CountBoard.Received.Count;
+            // The second datagram after the change comes from a poll that got the bad answer.
+            Assert.Equal("#8f42", _host.CountBoard.WaitFor(r => true, bad + 1)[0]);
             _host.CountServer.Stop();
             var from = _host.CountBoard.Received.Count;
 

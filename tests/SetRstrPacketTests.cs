@@ -33,6 +33,21 @@ namespace LormeDor.ScoreboardWinService.Tests
         }
 
         [Fact]
+        public void ToDatagram_CutsALongMessageToItsSlot()
+        {
+            var dtg = new SetRstrPacket(new[]
+            {
+                new RstrMessage(0, new string('L', 200), StringProfiles.StrCenter),
+                new RstrMessage(2, "B", StringProfiles.StrCenter)
+            }).ToDatagram();
+
+            Assert.Equal(1052, dtg.Length);
+            Assert.Equal(new string('L', 128), Encoding.ASCII.GetString(dtg, 28, 128));
+            Assert.Equal("B", Encoding.ASCII.GetString(dtg, 28 + 128, 1));
+            Assert.All(dtg.Skip(28 + 129), b => Assert.Equal(0, b));
+        }
+
+        [Fact]
         public void ToDatagram_GivesAnEmptyRowForAMissingMessage()
         {
             var dtg = new SetRstrPacket(new RstrMessage(0, null, StringProfiles.StrCenter)).ToDatagram();

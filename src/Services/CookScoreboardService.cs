@@ -62,15 +62,17 @@ namespace LormeDor.ScoreboardWinService.Services
         private void SyncCurrentStateWithScoreboards(object state)
         {
             // Expired orders are dropped before building packets so they never reach the boards.
-            DeleteOldCells();
+            lock (_locker)
+                DeleteOldCells();
             var sb = new StringBuilder();
             sb.Append("Current state of bar is: ");
-            // Enumerated outside the lock, so this log line may reflect a state that is already
-            // changing.
-            _bar.ToList().ForEach(c => sb.Append(c.Message + " "));
+            // Copied under the lock, as request threads change the lists while this runs.
+            lock (_locker)
+                _bar.ToList().ForEach(c => sb.Append(c.Message + " "));
             sb.AppendLine("");
             sb.Append("Current state of kitchen is is: ");
-            _kitсhen.ToList().ForEach(c => sb.Append(c.Message + " "));
+            lock (_locker)
+                _kitсhen.ToList().ForEach(c => sb.Append(c.Message + " "));
             _logger.Trace(() => sb.ToString());
             var packets = ConvertCurrentStateToRstrPackets();
             foreach (var packet in packets)
@@ -169,9 +171,10 @@ namespace LormeDor.ScoreboardWinService.Services
 
         public void DequeueMessage(Guid id)
         {
-            // Searched before locking, so a concurrent expiry can already have removed the node;
-            // Remove then finds nothing.
-            var bar = _bar.FirstOrDefault(c => c.Id == id);
+            // Searched under the lock too, as other threads add and remove orders meanwhile.
+            RstrState bar;
+            lock (_locker)
+                bar = _bar.FirstOrDefault(c => c.Id == id);
             if (bar != null)
             {
                 lock (_locker)
@@ -180,7 +183,9 @@ namespace LormeDor.ScoreboardWinService.Services
                     _logger.Info($"Removed message {bar.Message} from {bar.CookingPlace} by id: {bar.Id}");
                 }
             }
-            var kitchen = _kitсhen.FirstOrDefault(c => c.Id == id);
+            RstrState kitchen;
+            lock (_locker)
+                kitchen = _kitсhen.FirstOrDefault(c => c.Id == id);
             if (kitchen != null)
             {
                 lock (_locker)

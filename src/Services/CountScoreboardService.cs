@@ -54,8 +54,11 @@ namespace LormeDor.ScoreboardWinService.Services
                     _count = $"{Properties.Settings.Default.CountFormat}{countResponse.Count}";
                 }
             }
-            catch (WebException exception)
+            // Any failure, a bad or empty body too, only skips this poll: an exception leaving a
+            // timer callback would end the service. An error answer's response is closed here.
+            catch (Exception exception)
             {
+                (exception as WebException)?.Response?.Close();
                 _logger.Error(exception, "Exception in count update callback");
             }
 

@@ -91,9 +91,10 @@ namespace LormeDor.ScoreboardWinService.ScoreboardCore.Packets.SetRstr
             foreach (var message in _rstrMessages)
             {
                 var msg = new List<byte>(StringLength);
-                // ASCII encoding turns non-ASCII characters into '?'. A null Value gives an empty row.
+                // ASCII encoding turns non-ASCII characters into '?'. A null Value gives an empty row;
+                // text longer than the slot is cut to its 128 bytes.
                 var enc = Encoding.ASCII.GetBytes(message.Value ?? "");
-                msg.AddRange(enc);
+                msg.AddRange(enc.Take(StringLength));
                 for (var i = msg.Count; i < StringLength; i++)
                     msg.Add(0x00);
 
