@@ -21,7 +21,7 @@ namespace LormeDor.ScoreboardWinService.Services
         private static ILogger _logger = LogManager.GetCurrentClassLogger();
         private const int ScoreboardLength = 10;
         private readonly LinkedList<RstrState> _bar = new LinkedList<RstrState>();
-        private readonly LinkedList<RstrState> _kitсhen = new LinkedList<RstrState>();
+        private readonly LinkedList<RstrState> _kitchen = new LinkedList<RstrState>();
         private readonly IScoreboardSender _sender;
         private Timer _syncTimer;
         private readonly object _locker = new object();
@@ -46,7 +46,7 @@ namespace LormeDor.ScoreboardWinService.Services
                     break;
                 case CookingPlace.Kitchen:
                     lock (_locker) 
-                        _kitсhen.AddFirst(state);
+                        _kitchen.AddFirst(state);
                     break;
                 default:
                     // An undefined enum value reaches this and fails the request.
@@ -72,7 +72,7 @@ namespace LormeDor.ScoreboardWinService.Services
             sb.AppendLine("");
             sb.Append("Current state of kitchen is is: ");
             lock (_locker)
-                _kitсhen.ToList().ForEach(c => sb.Append(c.Message + " "));
+                _kitchen.ToList().ForEach(c => sb.Append(c.Message + " "));
             _logger.Trace(() => sb.ToString());
             var packets = ConvertCurrentStateToRstrPackets();
             foreach (var packet in packets)
@@ -95,7 +95,7 @@ namespace LormeDor.ScoreboardWinService.Services
                     }
                 }
             }
-            var oldKitchens = _kitсhen.Where(c => c.DeletionTime < DateTime.Now).ToList();
+            var oldKitchens = _kitchen.Where(c => c.DeletionTime < DateTime.Now).ToList();
             if (oldKitchens.Any())
             {
                 lock (_locker)
@@ -103,7 +103,7 @@ namespace LormeDor.ScoreboardWinService.Services
                     foreach (var rstrState in oldKitchens)
                     {
                         _logger.Info("Removing from kitchen old order " + rstrState.Message);
-                        _kitсhen.Remove(rstrState);
+                        _kitchen.Remove(rstrState);
                     }
                 }
             }
@@ -140,7 +140,7 @@ namespace LormeDor.ScoreboardWinService.Services
             barElement = 0;
             lock (_locker)
             {
-                foreach (var state in _kitсhen)
+                foreach (var state in _kitchen)
                 {
                     var index = (byte)(barElement * 2 + 1);
                     var message = new RstrMessage(index, state.Message, StringProfiles.StrCenter);
@@ -185,12 +185,12 @@ namespace LormeDor.ScoreboardWinService.Services
             }
             RstrState kitchen;
             lock (_locker)
-                kitchen = _kitсhen.FirstOrDefault(c => c.Id == id);
+                kitchen = _kitchen.FirstOrDefault(c => c.Id == id);
             if (kitchen != null)
             {
                 lock (_locker)
                 {
-                    _kitсhen.Remove(kitchen);
+                    _kitchen.Remove(kitchen);
                     _logger.Info($"Removed message {kitchen.Message} from {kitchen.CookingPlace} by id: {kitchen.Id}");
                 }
             }
