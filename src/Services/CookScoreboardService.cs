@@ -116,40 +116,40 @@ namespace LormeDor.ScoreboardWinService.Services
         private IEnumerable<SetRstrPacket> ConvertCurrentStateToRstrPackets()
         {
             var barMessages = new List<RstrMessage>(ScoreboardLength);
-            int barElement = 0;
+            int row = 0;
             lock (_locker)
             {
                 // More than ScoreboardLength orders produce more than 10 messages, and the Take
                 // calls below drop the oldest.
                 foreach (var state in _bar)
                 {
-                    var index = (byte)(barElement * 2);
+                    var index = (byte)(row * 2);
                     var message = new RstrMessage(index, state.Message, StringProfiles.StrCenter);
                     barMessages.Add(message);
-                    barElement++;
+                    row++;
                 }
             }
             // Unused rows are filled with empty strings so stale text on the board is overwritten.
-            for (int i = barElement; i < ScoreboardLength; i++)
+            for (int i = row; i < ScoreboardLength; i++)
             {
                 var index = (byte)(i * 2);
                 var message = new RstrMessage(index, "", StringProfiles.StrCenter);
                 barMessages.Add(message);
             }
             var kitchenMessages = new List<RstrMessage>(ScoreboardLength);
-            barElement = 0;
+            row = 0;
             lock (_locker)
             {
                 foreach (var state in _kitchen)
                 {
-                    var index = (byte)(barElement * 2 + 1);
+                    var index = (byte)(row * 2 + 1);
                     var message = new RstrMessage(index, state.Message, StringProfiles.StrCenter);
                     kitchenMessages.Add(message);
-                    barElement++;
+                    row++;
                 }
             }
             
-            for (int i = barElement; i < ScoreboardLength; i++)
+            for (int i = row; i < ScoreboardLength; i++)
             {
                 var index = (byte)(i * 2 + 1);
                 var message = new RstrMessage(index, "", StringProfiles.StrCenter);

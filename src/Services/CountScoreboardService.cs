@@ -63,12 +63,12 @@ namespace LormeDor.ScoreboardWinService.Services
             }
 
             // Sent even after a failed poll so the boards keep receiving the last known value.
-            var packet = ConvertCurrentStateToRstrPackets();
+            var packet = ConvertCurrentStateToRstrPacket();
             _scoreboardSender.SendPacketOnCountScoreboards(packet);
             _logger.Trace("Update count callback completed");
         }
 
-        private SetRstrPacket ConvertCurrentStateToRstrPackets()
+        private SetRstrPacket ConvertCurrentStateToRstrPacket()
         {
             // A single row at index 0 carries the whole count text.
             var message = new RstrMessage(0, _count, StringProfiles.StrCenter);
