@@ -62,8 +62,7 @@ namespace LormeDor.ScoreboardWinService
                                    new { id = System.Web.Http.RouteParameter.Optional });
 
                 var container = BuildServicesContainer(config);
-                var dependancyResolver = new AutofacWebApiDependencyResolver(container);
-                config.DependencyResolver = dependancyResolver;
+                config.DependencyResolver = new AutofacWebApiDependencyResolver(container);
 
                 server = new System.Web.Http.SelfHost.HttpSelfHostServer(config);
                 // Waited for, so the success line follows the open and a bind failure reaches this
@@ -125,8 +124,7 @@ namespace LormeDor.ScoreboardWinService
             // Singleton so every controller instance sees the same order queues.
             builder.Register(c => cookService).As<ICookScoreboardService>().SingleInstance();
 
-            var container = builder.Build();
-            return container;
+            return builder.Build();
         }
     }
 }

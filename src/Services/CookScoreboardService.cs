@@ -54,8 +54,7 @@ namespace LormeDor.ScoreboardWinService.Services
             }
             // Sent in the background so the HTTP reply does not wait on board I/O; syncs may
             // overlap.
-            var t = new Task(() => SyncCurrentStateWithScoreboards(null));
-            t.Start();
+            new Task(() => SyncCurrentStateWithScoreboards(null)).Start();
             return state;
         }
 
@@ -194,8 +193,7 @@ namespace LormeDor.ScoreboardWinService.Services
                     _logger.Info($"Removed message {kitchen.Message} from {kitchen.CookingPlace} by id: {kitchen.Id}");
                 }
             }
-            var t = new Task(() => SyncCurrentStateWithScoreboards(null));
-            t.Start();
+            new Task(() => SyncCurrentStateWithScoreboards(null)).Start();
         }
     }
 }

@@ -40,12 +40,12 @@ namespace LormeDor.ScoreboardWinService.Services
             // replaced by "count".
             var reqUrl = new Uri(_baseUri, "count");
             _logger.Trace("Targer uri for counter is:{0}", reqUrl);
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(reqUrl);
+            var request = WebRequest.Create(reqUrl);
             request.Method = "GET";
             try
             {
                 // The response is not disposed separately; disposing the reader closes its stream.
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                var response = request.GetResponse();
                 using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                 {
                     var json = sr.ReadToEnd();
@@ -72,8 +72,7 @@ namespace LormeDor.ScoreboardWinService.Services
         {
             // A single row at index 0 carries the whole count text.
             var message = new RstrMessage(0, _count, StringProfiles.StrCenter);
-            var packet = new SetRstrPacket(message, 0);
-            return packet;
+            return new SetRstrPacket(message, 0);
         }
     }
 }

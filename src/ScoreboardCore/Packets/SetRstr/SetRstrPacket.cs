@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
-using PhysicalAddress = System.Net.NetworkInformation.PhysicalAddress;
 
 namespace LormeDor.ScoreboardWinService.ScoreboardCore.Packets.SetRstr
 {
