@@ -85,7 +85,7 @@ namespace LormeDor.ScoreboardWinService.ScoreboardCore.Packets.SetRstr
 
             // Unused profile slots are zero (StrNone).
             for (var i = 0; i < 8 - msgPacketsCnt; i++)
-                dtg.Add(0x00);
+                dtg.Add((byte)StringProfiles.StrNone);
 
             foreach (var message in _rstrMessages)
             {
